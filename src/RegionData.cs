@@ -1,0 +1,14 @@
+using System.Windows.Forms;
+using Extensibility;
+using EnvDTE;
+using Office = Microsoft.Office.Core;
+
+namespace RegionsAddIn
+{
+    public struct RegionData
+    {
+        public string Name;
+        public int StartLine;
+        public int EndLine;
+    }
+}
