@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using Extensibility;
 using EnvDTE;
-using Office = Microsoft.Office.Core;
+using Office = Microsoft.VisualStudio.CommandBars;
 
 namespace RegionsAddIn
 {

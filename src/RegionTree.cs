@@ -671,6 +671,7 @@ namespace RegionsAddIn
 
         public void SelectNode(string path)
         {
+            SelectNode(path, _treeView.Nodes);
         }
 
         public void SelectNode(string path, TreeNodeCollection nodes)

@@ -14,7 +14,7 @@ using System.Windows.Forms;        // for MessageBox
 using System.Drawing.Imaging;      // for ColorMap, ColorAdjustType, PixelFormat, ImageAttributes, ImageFormat
 using System.IO;
 using System.Runtime.InteropServices;
-using Microsoft.Office.Core;
+using Microsoft.VisualStudio.CommandBars;
 
 namespace TransparentPictureLib
 {
@@ -141,28 +141,28 @@ namespace TransparentPictureLib
 		/// the button's Picture throws or yields null; otherwise the pixel at the given coordinates
 		/// supplies the color to replace.
 		/// </summary>
-		public static stdole.IPictureDisp GetTransparentIPictureDispFromCommandBarControl(Microsoft.Office.Core.CommandBarControl objCommandBarControl, int iTransparentPixelXCoord, int iTransparentPixelYCoord)
+		public static stdole.IPictureDisp GetTransparentIPictureDispFromCommandBarControl(Microsoft.VisualStudio.CommandBars.CommandBarControl objCommandBarControl, int iTransparentPixelXCoord, int iTransparentPixelYCoord)
 		{
 			if (null == objCommandBarControl ||
-				false == (objCommandBarControl is Microsoft.Office.Core.CommandBarButton))
+				false == (objCommandBarControl is Microsoft.VisualStudio.CommandBars.CommandBarButton))
 			{
 				return null;
 			}
 
 			//////////////////////////////////////////////////
 
-			Microsoft.Office.Core.CommandBarButton objCommandBarButton = null;
+			Microsoft.VisualStudio.CommandBars.CommandBarButton objCommandBarButton = null;
 			stdole.IPictureDisp objIPictureDisp = null;
 			stdole.IPictureDisp objTransparentIPictureDisp = null;
 
 			// Get picture from button from command bar
-			objCommandBarButton = (Microsoft.Office.Core.CommandBarButton)objCommandBarControl;
+			objCommandBarButton = (Microsoft.VisualStudio.CommandBars.CommandBarButton)objCommandBarControl;
 
 			try
 			{
 				// Picture is read through the _CommandBarButton interface, and any exception here
 				// is treated like having no picture.
-				objIPictureDisp = ((Microsoft.Office.Core._CommandBarButton)objCommandBarButton).Picture;
+				objIPictureDisp = (stdole.IPictureDisp)((Microsoft.VisualStudio.CommandBars._CommandBarButton)objCommandBarButton).Picture;
 			}
 			catch
 			{
