@@ -513,7 +513,7 @@ namespace RegionsAddIn
             }
             else if (language == ProgrammingLanguage.VisualBasic)
             {
-                regionText.Append(REGION_VB_END);
+                regionText.AppendFormat("{0}\r\n", REGION_VB_END);
             }
 
 			return regionText.ToString();

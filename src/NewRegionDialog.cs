@@ -73,7 +73,6 @@ namespace RegionsAddIn
 			// 
 			// buttonOK
 			// 
-			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonOK.Location = new System.Drawing.Point(57, 240);
 			this.buttonOK.Name = "buttonOK";
 			this.buttonOK.TabIndex = 1;

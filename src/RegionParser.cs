@@ -16,7 +16,7 @@ namespace RegionsAddIn
 
 		private static readonly string ARGUMENTS_REGEX_VB =
 			@"\s*(?<modifier>(Optional\s+)?(ByVal |ByRef ))?\s*(ParamArray\s+)?" +
-			@"\s*(?<name>\w+)\s+(As\s+(?<type>(\w+\.)*(\w+)(\s*\(\s*\))?)?\s*)\s*";
+			@"\s*(?<name>\w+)\s*(As\s+(?<type>(\w+\.)*(\w+)(\s*\(\s*\))?)?\s*)?\s*";
 
 		private static Regex _arglistRegExCSharp = new Regex(ARGUMENTS_REGEX_CSHARP, RegexOptions.IgnoreCase);
 		private static Regex _arglistRegExVB = new Regex(ARGUMENTS_REGEX_VB, RegexOptions.IgnoreCase);

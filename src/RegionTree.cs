@@ -261,7 +261,6 @@ namespace RegionsAddIn
                 codeElementList.Clear();
                 foreach(EnvDTE.CodeElement codeElement in CodeElements)
                 {
-                    codeElementList.Clear();
                     FindRegionParentCodeElements(codeElement, ref codeElementList, docRegion);
                 }            
                         

@@ -66,7 +66,7 @@ namespace RegionsAddIn
 
 		/// <summary>
 		/// An existing node only gets new text and keeps its type attribute. Otherwise, starting at
-		/// the root, each name from index 1 of the split path is looked up as a child of the
+		/// the root, each name from index 2 of the split path is looked up as a child of the
 		/// current element, reused if present and created if not; only a newly created last element
 		/// gets the type and value. Errors, such as names that are not valid XML or XPath, are
 		/// reported in a message box rather than thrown.
@@ -90,7 +90,7 @@ namespace RegionsAddIn
 					XmlElement element = root;
 
 					// Create each level of xml element if it doesn't already exist
-					for (int i = 1; i < path.Length; i++)
+					for (int i = 2; i < path.Length; i++)
 					{
 						node = element.SelectSingleNode(path[i]);
 

@@ -56,9 +56,7 @@ namespace RegionsHost
 		public vsCommandStatus Run(string shortName)
 		{
 			string name = ADDIN_PROGID + "." + shortName;
-			vsCommandStatus status = vsCommandStatus.vsCommandStatusUnsupported;
-			object commandText = null;
-			_addIn.QueryStatus(name, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref commandText);
+			vsCommandStatus status = Status(shortName);
 			if ((status & vsCommandStatus.vsCommandStatusEnabled) != 0)
 			{
 				object varIn = null;
@@ -67,6 +65,14 @@ namespace RegionsHost
 				_addIn.Exec(name, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
 				Studio.EventSource.RaiseAfterExecute(COMMAND_GUID, Studio.CommandTable.Cast<NamedCommand>().ToList().FindIndex(c => c.Name == name));
 			}
+			return status;
+		}
+
+		public vsCommandStatus Status(string shortName)
+		{
+			vsCommandStatus status = vsCommandStatus.vsCommandStatusUnsupported;
+			object commandText = null;
+			_addIn.QueryStatus(ADDIN_PROGID + "." + shortName, vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref commandText);
 			return status;
 		}
 
