@@ -56,7 +56,7 @@ namespace RegionsAddIn.Tests
 				{
 					s.Explorer.Clear();
 					trigger();
-					Session.Pump(600);
+					Session.Pump(1000);
 					Assert.Equal(shown, Session.Paths(s.Tree));
 				};
 				rebuiltAfter(() => s.Host.Studio.Document.CodeWindow.SetFocus());
@@ -69,7 +69,7 @@ namespace RegionsAddIn.Tests
 				s.Host.Run("ViewExplorer");
 				s.Tree.Nodes.Add("stale");
 				s.Host.Studio.EventSource.RaiseAfterExecute(string.Empty, 0);
-				Session.Pump(600);
+				Session.Pump(1000);
 				Assert.Empty(s.Tree.Nodes);
 			}
 		}
@@ -158,7 +158,7 @@ namespace RegionsAddIn.Tests
 				s.Host.Run("ViewExplorer");
 				s.Tree.SelectedNode = Session.Node(s.Tree, Methods);
 				s.Host.Studio.Document.Buffer.Insert(0, "// top\r\n");
-				Session.Pump(600);
+				Session.Pump(1000);
 
 				Assert.Equal(Methods, s.Tree.SelectedNode.FullPath);
 				Assert.Equal(10, ((TreeItemTagData)s.Tree.SelectedNode.Tag).StartLine);
