@@ -308,17 +308,12 @@ namespace RegionsHost
 			return _commands.GetEnumerator();
 		}
 
-		public NamedCommand Find(string name)
-		{
-			return _commands.FirstOrDefault(c => c.Name == name);
-		}
-
 		/// <summary>
 		/// The command's full name is the add-in's ProgID, a dot and the short name.
 		/// </summary>
 		public Command AddNamedCommand(AddIn addInInstance, string name, string buttonText, string tooltip, bool msoButton, int bitmap, ref object[] contextUIGUIDs, int vsCommandDisabledFlagsValue)
 		{
-			NamedCommand command = new NamedCommand(this, addInInstance.ProgID + "." + name, buttonText);
+			NamedCommand command = new NamedCommand(this, addInInstance.ProgID + "." + name);
 			_commands.Add(command);
 			return StandIn.Of<Command>(command);
 		}
@@ -337,15 +332,13 @@ namespace RegionsHost
 		private CommandTable _table;
 		private List<CommandBarEntries> _bars = new List<CommandBarEntries>();
 
-		public NamedCommand(CommandTable table, string name, string buttonText)
+		public NamedCommand(CommandTable table, string name)
 		{
 			_table = table;
 			Name = name;
-			ButtonText = buttonText;
 		}
 
 		public string Name { get; private set; }
-		public string ButtonText { get; private set; }
 
 		public object AddControl(object owner, int position)
 		{
