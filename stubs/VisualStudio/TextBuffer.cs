@@ -5,6 +5,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using EnvDTE;
 
 namespace RegionsHost
@@ -62,10 +63,12 @@ namespace RegionsHost
 
 		/// <summary>
 		/// Points after offset move with the text; a point at offset moves only when it is the
-		/// start of a range, so that the text goes before it.
+		/// start of a range, so that the text goes before it. The text's line ends become \r\n, the
+		/// buffer's one kind; returns the length inserted.
 		/// </summary>
-		public void Insert(int offset, string text)
+		public int Insert(int offset, string text)
 		{
+			text = Regex.Replace(text, "\r\n|\r|\n", "\r\n");
 			Text = Text.Insert(offset, text);
 			foreach (BufferPoint point in _points)
 			{
@@ -73,6 +76,7 @@ namespace RegionsHost
 					point.Offset += text.Length;
 			}
 			OnLinesChanged(offset, offset + text.Length);
+			return text.Length;
 		}
 
 		public void Remove(int offset, int length)
@@ -159,8 +163,7 @@ namespace RegionsHost
 		public void Insert(string text)
 		{
 			int at = Offset;
-			_buffer.Insert(at, text);
-			Offset = at + text.Length;
+			Offset = at + _buffer.Insert(at, text);
 		}
 
 		/// <summary>
@@ -249,16 +252,16 @@ namespace RegionsHost
 			if (flags == (int)vsInsertFlags.vsInsertFlagsInsertAtStart)
 			{
 				int at = _top.Offset;
-				_buffer.Insert(at, text);
+				int length = _buffer.Insert(at, text);
 				_top.Offset = at;
-				_bottom.Offset = Math.Max(_bottom.Offset, at + text.Length);
+				_bottom.Offset = Math.Max(_bottom.Offset, at + length);
 			}
 			else
 			{
 				int at = _bottom.Offset;
-				_buffer.Insert(at, text);
+				int length = _buffer.Insert(at, text);
 				_top.Offset = Math.Min(_top.Offset, at);
-				_bottom.Offset = at + text.Length;
+				_bottom.Offset = at + length;
 			}
 		}
 

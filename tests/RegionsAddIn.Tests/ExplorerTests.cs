@@ -105,11 +105,14 @@ namespace RegionsAddIn.Tests
 			using (Session s = new Session("A.cs", CommandTests.CSharpFile))
 			{
 				s.Host.Run("ViewExplorer");
-				Clipboard.SetText("        private int _c;\r\n");
+				Clipboard.SetText("        #region Pasted\n        #endregion\n");
 				s.Tree.SelectedNode = Session.Node(s.Tree, "Demo\\First\\Fields");
 				Session.Raise(Bar(s), "OnButtonClick", new ToolBarButtonClickEventArgs(Bar(s).Buttons[1]));
 
-				Assert.Contains("        #region Fields\n        private int _a;\n\n        private int _c;\n\n        #endregion\n", s.Text);
+				Assert.Contains("        #region Fields\n        private int _a;\n\n        #region Pasted\n        #endregion\n\n\n        #endregion\n", s.Text);
+				Session.Pump(1000);
+				Assert.Equal("Demo* | Demo\\First* | Demo\\First\\Fields | Demo\\First\\Fields\\Pasted | Demo\\First\\Methods",
+					Session.Paths(s.Tree));
 			}
 		}
 
