@@ -190,7 +190,7 @@ namespace RegionsAddIn
 		public RegionTree RegionTree { get { return _regionTree; } }
 		public string RegionName 
 		{
-			get { return textBoxNewRegion.Text; } 
+			get { return checkBoxNewRegion.Checked ? textBoxNewRegion.Text : String.Empty; } 
 			set { textBoxNewRegion.Text = value; }
 		}
 		public TreeItemTagData TargetRegion { get { return _targetRegion; } }

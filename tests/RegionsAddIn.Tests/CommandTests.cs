@@ -143,7 +143,7 @@ namespace RegionsAddIn.Tests
 		[Fact]
 		public void AddToExistingMovesTheSelectionToTheEndOfTheChosenRegion()
 		{
-			using (Session s = new Session("A.cs", CSharpFile, 15, 15))
+			using (Session s = new Session("A.cs", CSharpFile, 15, 15, p => p.ExtractName = true))
 			{
 				string shown = null;
 				Session.When<RegionsDialog>(d =>
