@@ -670,7 +670,6 @@ namespace RegionsAddIn
 
         public void SelectNode(string path)
         {
-            SelectNode(path, _treeView.Nodes);
         }
 
         public void SelectNode(string path, TreeNodeCollection nodes)
