@@ -280,6 +280,7 @@ namespace RegionsAddIn
             numericUpDownAfterText.Value = _userPreferences.LinesAfterText;
 
             checkBoxExtractName.Checked = _userPreferences.ExtractName;
+            checkBoxExtractArgs.Enabled = checkBoxExtractName.Checked;
             checkBoxExtractArgs.Checked = _userPreferences.ExtractArgs;
 
 			checkBoxEndRegionAddName.Checked = _userPreferences.AddNameToEndRegion;

@@ -141,7 +141,7 @@ namespace RegionsAddIn
 					string docLanguage;
 					docLanguage = this.applicationObject.ActiveDocument.Language;
 
-					if(selection.Text.Length > 0 && (docLanguage.Equals("CSharp") || docLanguage.Equals("Basic")) )
+					if(selection != null && selection.Text.Length > 0 && (docLanguage.Equals("CSharp") || docLanguage.Equals("Basic")) )
 					{
 						status = (vsCommandStatus) vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 					}
@@ -342,8 +342,9 @@ namespace RegionsAddIn
                 lineDownPoint.LineDown();
             }
 
-			//Now insert our new text
-            for (int j = 0; j < userPreferences.LinesBeforeText - crlfsAroundSelection(textDoc.Selection.Text, true); j++)
+			//Now insert our new text; each insert grows the selection, so the missing lines are counted once
+            int linesBeforeText = userPreferences.LinesBeforeText - crlfsAroundSelection(textDoc.Selection.Text, true);
+            for (int j = 0; j < linesBeforeText; j++)
             {
                 textDoc.Selection.Insert("\r\n", (int)vsInsertFlags.vsInsertFlagsInsertAtStart);
             }
@@ -355,7 +356,8 @@ namespace RegionsAddIn
 				textDoc.Selection.Insert("\r\n", (int)vsInsertFlags.vsInsertFlagsInsertAtStart);
 			}
 
-			for (int j = 0; j < userPreferences.LinesAfterText - crlfsAroundSelection(textDoc.Selection.Text, false); j++)
+			int linesAfterText = userPreferences.LinesAfterText - crlfsAroundSelection(textDoc.Selection.Text, false);
+			for (int j = 0; j < linesAfterText; j++)
             {
                 textDoc.Selection.Insert("\r\n", (int)vsInsertFlags.vsInsertFlagsInsertAtEnd);
             }
@@ -370,6 +372,7 @@ namespace RegionsAddIn
 
 		private bool AddToExisting()
 		{
+			bool reformat = false;
             TextSelection selection = applicationObject.ActiveDocument.Selection as TextSelection;
 			EditPoint selectionTopPoint = selection.TopPoint.CreateEditPoint();
 			EditPoint selectionBottomPoint = selection.BottomPoint.CreateEditPoint();
@@ -424,6 +427,7 @@ namespace RegionsAddIn
 					selection = applicationObject.ActiveDocument.Selection as TextSelection;
                     selection.Cut();
 				}
+				reformat = true;
 
 				if(myUndo == true)
 				{
@@ -432,7 +436,7 @@ namespace RegionsAddIn
             }
             
             selectedRegion.Dispose();
-            return true;
+            return reformat;
 		}
 
 		private string GetSelectionText()

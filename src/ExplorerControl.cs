@@ -343,7 +343,7 @@ namespace RegionsAddIn
 		/// <param name="e">Event arguments</param>
 		private void _regionTree_DoubleClick(object sender, EventArgs e)
 		{
-			if (((TreeItemTagData)_regionTree.SelectedNode.Tag).IsRegion)
+			if (_regionTree.SelectedNode != null && ((TreeItemTagData)_regionTree.SelectedNode.Tag).IsRegion)
 				GoToRegion(_regionTree.SelectedNode);
 		}
 
@@ -400,7 +400,9 @@ namespace RegionsAddIn
 						}
 						catch (ArgumentException)
 						{
-							// Expand outlining
+							// Expand outlining; the first line has no parent to expand
+							if (thisIndex == 0)
+								break;
 							int previousLine = (int)lineList[thisIndex - 1];
 							ExpandOutline(previousLine);
 

@@ -674,9 +674,9 @@ namespace RegionsAddIn
 
         public void SelectNode(string path, TreeNodeCollection nodes)
         {
-            // Only the first node whose FullPath is a prefix of path is followed, and the search
-            // stops there even if nothing below it matches; FullPath joins node texts with the
-            // tree's PathSeparator.
+            // Only the first node that path lies under (path starts with its FullPath and the
+            // tree's PathSeparator) is followed, and the search stops there even if nothing below
+            // it matches.
             foreach(TreeNode node in nodes)
             {
                 if (node.FullPath == path)
@@ -686,7 +686,7 @@ namespace RegionsAddIn
                     _treeView.SelectedNode = node;
                     return;
                 }
-                else if (path.StartsWith(node.FullPath))
+                else if (path.StartsWith(node.FullPath + _treeView.PathSeparator))
                 {
                     SelectNode(path, node.Nodes);
                     return;

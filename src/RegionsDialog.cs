@@ -297,11 +297,14 @@ namespace RegionsAddIn
 
 		private void _regionTree_DoubleClick(object sender, System.EventArgs e)
 		{
-			if (_regionTree.SelectedNode.ForeColor != SystemColors.GrayText)
+			if (_regionTree.SelectedNode != null && _regionTree.SelectedNode.ForeColor != SystemColors.GrayText)
 			{
 				this.buttonOK_Click(sender, e);
-				this.DialogResult = DialogResult.OK;
-				this.Close();
+				if (this.DialogResult != DialogResult.None)
+				{
+					this.DialogResult = DialogResult.OK;
+					this.Close();
+				}
 			}
 		}
 

@@ -240,6 +240,8 @@ namespace TransparentPictureLib
 
             // This path saves and reloads the image as it is; no color is remapped.
             objTransparentIPictureDisp = GetTransparentIPictureDispFromImage(objImage);
+            objImage.Dispose();
+            objStream.Close();
 
 			return objTransparentIPictureDisp;
 		}
@@ -431,6 +433,7 @@ namespace TransparentPictureLib
 
 			// Clean up resoures
 			g.Dispose();
+			myImageAttrs.Dispose();
 			// Only the temporary Bitmap copy is released; the returned image belongs to the
 			// caller, which disposes it after reloading it as a picture.
 			objInputBitmap.Dispose();

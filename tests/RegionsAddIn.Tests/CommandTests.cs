@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -167,20 +168,28 @@ namespace RegionsAddIn.Tests
 			{
 				string shown = null;
 				string error = null;
+				Exception thrown = null;
+				DialogResult afterDoubleClick = DialogResult.OK;
 				Session.When<RegionsDialog>(d =>
 				{
 					shown = Session.Paths(d.RegionTree.TreeView);
+					d.RegionTree.TreeView.SelectedNode = null;
+					thrown = Record.Exception(() => Session.Raise(d.RegionTree.TreeView, "OnDoubleClick", EventArgs.Empty));
 					d.RegionTree.TreeView.SelectedNode = Session.Node(d.RegionTree.TreeView, "Demo\\First\\Methods");
 					Session.Click(d, "checkBoxNewRegion");
 					Session.Click(d, "buttonOK");
 					error = Session.Error(d, "textBoxNewRegion");
+					Session.Raise(d.RegionTree.TreeView, "OnDoubleClick", EventArgs.Empty);
+					afterDoubleClick = d.DialogResult;
 					Session.Type(d, "textBoxNewRegion", "Moved");
 					Session.Click(d, "buttonOK");
 				});
 				s.Host.Run("AddToExisting");
 
 				Assert.Equal("Demo* | Demo\\First* | Demo\\First\\Fields* | Demo\\First\\Methods", shown);
+				Assert.Null(thrown);
 				Assert.Equal("Cannot be zero length", error);
+				Assert.Equal(DialogResult.None, afterDoubleClick);
 				Assert.Equal("namespace Demo\n{\n    public class First\n    {\n\n        #region Methods\n        public void Run(int count, string name)\n        {\n        }\n\n" +
 					"#region Moved\n\n        #region Fields\n        private int _a;\n        #endregion\n\n#endregion \n\n        #endregion\n\n        private int _b;\n    }\n}\n", s.Text);
 			}

@@ -83,6 +83,8 @@ namespace RegionsAddIn.Tests
 				string focused = null;
 				s.Host.Studio.EventSource.WindowActivated += (got, lost) => focused = got.Caption;
 				ToolBar bar = Bar(s);
+				s.Tree.SelectedNode = null;
+				Session.Raise(s.Tree, "OnDoubleClick", EventArgs.Empty);
 
 				s.Tree.SelectedNode = Session.Node(s.Tree, "Demo\\First");
 				Assert.False(bar.Buttons[0].Enabled || bar.Buttons[1].Enabled);
@@ -96,6 +98,16 @@ namespace RegionsAddIn.Tests
 				s.Tree.SelectedNode = Session.Node(s.Tree, "Demo\\First\\Fields");
 				Session.Raise(s.Tree, "OnDoubleClick", EventArgs.Empty);
 				Assert.Equal(5, s.Selection.TopLine);
+			}
+
+			// A region at the top level whose line is gone before the tree is rebuilt
+			using (Session s = new Session("B.cs", "class A\n{\n}\n#region Tail\n#endregion\n"))
+			{
+				s.Host.Run("ViewExplorer");
+				s.Tree.SelectedNode = Session.Node(s.Tree, "Tail");
+				s.Host.Studio.Document.Buffer.Remove(0, s.Host.Studio.Document.Buffer.Text.Length);
+				Session.Raise(s.Tree, "OnDoubleClick", EventArgs.Empty);
+				Assert.Equal(1, s.Selection.TopLine);
 			}
 		}
 
