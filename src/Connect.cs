@@ -143,7 +143,7 @@ namespace RegionsAddIn
 
 					if(selection != null && selection.Text.Length > 0 && (docLanguage.Equals("CSharp") || docLanguage.Equals("Basic")) )
 					{
-						status = (vsCommandStatus) vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+						status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 					}
 					else
 					{
@@ -152,11 +152,11 @@ namespace RegionsAddIn
 				}
 				else if(commandName == VIEW_COMMAND_NAME)
 				{
-					status = (vsCommandStatus) vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+					status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 				}   
 				else if(commandName == SETUP_COMMAND_NAME)
 				{
-					status = (vsCommandStatus) vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
+					status = vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported;
 				}			
 			}
 		}

@@ -289,7 +289,7 @@ namespace RegionsAddIn
 						{
 							IDataObject dataObject = Clipboard.GetDataObject();
 							if (dataObject.GetDataPresent(DataFormats.Text))
-								text = (string)dataObject.GetData(DataFormats.Text).ToString();
+								text = dataObject.GetData(DataFormats.Text).ToString();
 						}
 						catch (Exception)
 						{

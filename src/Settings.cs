@@ -134,7 +134,7 @@ namespace RegionsAddIn
 			// Returns the default when the entry is missing or its text is not a whole number
 			// within int range, for example "abc" or an empty element; "3" gives 3.
 			int value = defaultValue;
-			XmlElement root = (XmlElement)_document.DocumentElement;
+			XmlElement root = _document.DocumentElement;
 			XmlNode node = root.SelectSingleNode(getXPath(sectionName, valueName));
 
 			if (node != null)

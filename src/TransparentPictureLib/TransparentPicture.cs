@@ -386,8 +386,8 @@ namespace TransparentPictureLib
                 (254),
                 (0));
 
-			iRectWidthOrImageWidth = (int) objInputImage.Width;
-			iRectHeightOrImageHeight = (int) objInputImage.Height;
+			iRectWidthOrImageWidth = objInputImage.Width;
+			iRectHeightOrImageHeight = objInputImage.Height;
 
 			// Create a transparency-receptive image equal in size to the incoming Image
 			objTransparencyReceptiveImage = new System.Drawing.Bitmap(
@@ -426,8 +426,8 @@ namespace TransparentPictureLib
 				destRect, // destination, the rectangle to be drawn into.
 				0,	// source x, x-coordinate of upper left corner
 				0,  // source y, y-coordinate of upper left corner
-				(int)iRectWidthOrImageWidth,  // source width
-				(int)iRectHeightOrImageHeight,	// source height
+				iRectWidthOrImageWidth,  // source width
+				iRectHeightOrImageHeight,	// source height
 				GraphicsUnit.Pixel,
 				myImageAttrs); // attributes, the recolor settings
 
