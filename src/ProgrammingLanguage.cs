@@ -2,7 +2,6 @@
  * Lists the languages distinguished, with Unknown as the enum's default value.
  */
 using EnvDTE;
-using areas = System.Collections.Generic;
 
 namespace RegionsAddIn
 {
