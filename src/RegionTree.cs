@@ -242,8 +242,8 @@ namespace RegionsAddIn
             
             // Only the top-level elements of the file's code model are taken here;
             // FindRegionParentCodeElements walks down from them.
-            EnvDTE.FileCodeModel FileCodeModel = _document.ProjectItem.FileCodeModel;
-            EnvDTE.CodeElements CodeElements = FileCodeModel.CodeElements;
+            EnvDTE.FileCodeModel fileCodeModel = _document.ProjectItem.FileCodeModel;
+            EnvDTE.CodeElements codeElements = fileCodeModel.CodeElements;
 
             foreach(TreeItemData docRegion in docRegions)
             {
@@ -259,7 +259,7 @@ namespace RegionsAddIn
                 }
 
                 codeElementList.Clear();
-                foreach(EnvDTE.CodeElement codeElement in CodeElements)
+                foreach(EnvDTE.CodeElement codeElement in codeElements)
                 {
                     FindRegionParentCodeElements(codeElement, ref codeElementList, docRegion);
                 }            

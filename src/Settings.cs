@@ -96,9 +96,9 @@ namespace RegionsAddIn
 
 						if (node == null)
 						{
-							XmlElement element2 = _document.CreateElement(path[i]);
-							element.AppendChild(element2);
-							element = element2;
+							XmlElement newElement = _document.CreateElement(path[i]);
+							element.AppendChild(newElement);
+							element = newElement;
 
 							if (i == path.Length - 1)
 							{
