@@ -243,7 +243,7 @@ namespace RegionsAddIn
 		private void windowEvents_WindowActivated(EnvDTE.Window gotFocus, EnvDTE.Window lostFocus)
 		{
 			//handle double activation on explorer window
-			if(gotFocus.Caption == "Region Explorer" && gotFocus.Kind == "Tool")
+			if(gotFocus.Caption == EXPLORER_CAPTION && gotFocus.Kind == "Tool")
 			{
 				return;
 			}
